@@ -1,0 +1,32 @@
+using System;
+using Alvovio.CCS.Business.Standards;
+using System.Linq;
+
+namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
+{
+    class StringManipulator
+    {
+        public static bool ContainsWildcard(string expression)
+        {
+            // Only '*' and '?' count as wildcards.
+            bool inExpressionHasWildcard = expression.Contains('*') || expression.Contains('?');
+            return inExpressionHasWildcard;
+        }
+
+        public static string TransformWilcardExpression(string expression)
+        {
+            string localExpression = expression;
+            if (ContainsWildcard(expression))
+            {
+                // Underscores are bracketed first because '?' becomes '_' next. Doing it the other
+                // way round would escape the translated wildcards too. For example "a_*?" becomes
+                // "a[_]%_". Without a wildcard the string is returned unchanged.
+                localExpression = localExpression.Replace("_", "[_]");
+                localExpression = localExpression.Replace('*', '%');
+                localExpression = localExpression.Replace('?', '_');
+            }
+            return localExpression;
+        }
+
+    }
+}
