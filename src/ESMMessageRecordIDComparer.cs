@@ -11,7 +11,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         {
             // Only the message identifier decides equality, so two records with the same ID count
             // as the same message.
-            return (record1.MessageIDField == record2.MessageIDField);
+            return (record1.MessageIDField.Value == record2.MessageIDField.Value);
         }
 
         public int GetHashCode(ESMMessageRecord record)
@@ -20,7 +20,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             // The hash is the identifier's hash, or 0 when it is null, so equal records land
             // together.
-            int hashMessageID = record.MessageIDField == null ? 0 : record.MessageIDField.GetHashCode();
+            int hashMessageID = record.MessageIDField == null ? 0 : record.MessageIDField.Value.GetHashCode();
           
             return hashMessageID;
         }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
-using Alvovio.CSM.Resources.ESMSUResources;
 
 using Alvovio.CCS.Business.Standards.Schema;
 using Alvovio.CCS.Business.Standards.Interface;

@@ -4,14 +4,7 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using Alvovio.CCS.Business.Standards.Schema;
 
-using Alvovio.CCS.Business.Standards.Operators;
-using Alvovio.CCS.Business.Standards.Expressions;
-using Alvovio.CCS.Business.Standards.Checks;
 using Alvovio.CCS.Business.Standards.Interface;
-using Alvovio.CCS.Business.Standards.Values;
-using Alvovio.CCS.Business.Standards.Values.DataTypes;
-using Alvovio.CCS.Business.Standards.Values.Constants;
-using Alvovio.CCS.Business.Standards.Values.Descriptors;
 using Alvovio.CCS.Business.Standards.Shared;
 using System.Linq;
 

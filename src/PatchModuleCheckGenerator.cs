@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvovio.Logging;
 
-using Alvovio.CSM.ESM.Resources;
-using Alvovio.CCS.Business.Core.Schema;
 using risk = Alvovio.CSM.Risk.Standards;
 
 using Alvovio.CCS.Business.Standards.Schema;

@@ -232,7 +232,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// Reads one token from the front of line and removes it, along with the following
         /// whitespace, from line through the ref. A backslash makes the next character literal, so
         /// "\\" gives one backslash. Inside trimChar quotes, spaces are kept. Outside quotes, a
-        /// token ends at a space or a tab.
+        /// token ends at a space, a tab or the end of the line.
         /// </summary>
         public static String GetToken(ref String line, char trimChar)
         {
@@ -298,15 +298,14 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                         TokenStr += ch;
                         TokenStr = TokenStr.Trim();
 
-                        if ((TokenStr.Length > 0) && ((ch == ' ') || (ch == '\t') || (line.Length <= 1)))
+                        if ((TokenStr.Length > 0) && ((ch == ' ') || (ch == '\t') || (curIndex == line.Length)))
                         {
                             addSpace = true;
                         }
                     }
                 }
 
-                // When the token ends before the last character, line keeps the rest. Otherwise
-                // line is left unchanged by this branch.
+                // When the token ends, line keeps the rest, which is empty at the end of the line.
                 if (addSpace == true)
                 {
                     line = (line.Substring(curIndex)).Trim();

@@ -38,9 +38,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
                     if (string.IsNullOrEmpty(ePO130Platform))
                     {
-                        // The message names the ESM file even though this loader reads the CCS
-                        // mapping file.
-                        throw new Exception("ESMTargetTypesMapping.xml has some invalid entries.");
+                        throw new Exception("CCSTargetTypesMapping.xml has some invalid entries.");
                     }
 
                     // Entries with no TargetTypeUID are skipped, and a later duplicate platform
