@@ -632,7 +632,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                         if (templateTargetType == null)
                         {
                             Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", new object[] { templateElement.SpecificOS });
-							string feedbackNote = string.Format("Migration of checks based on template with extension '{0}' were skipped because 'ESMTargetTypesMapping.xml' does not contain CCS targetype for OS version '{1}'", templateElement.TemplateExtension, templateElement.SpecificOS);
+							string feedbackNote = string.Format("Migration of checks based on template with extension '{0}' were skipped because 'CCSTargetTypesMapping.xml' does not contain CCS targetype for OS version '{1}'", templateElement.TemplateExtension, templateElement.SpecificOS);
 							MainProgram.CriticalMessages.Add(feedbackNote);
                             // A template whose OS has no CCS target type is skipped and recorded
                             // in the critical messages shown to the user.
