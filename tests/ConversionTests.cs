@@ -136,6 +136,19 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
         }
 
         [Fact]
+        public void AnInvalidCCSTargetTypeEntryNamesItsFile()
+        {
+            using (ConverterRun run = new ConverterRun())
+            {
+                run.Replace("CCSTargetTypesMapping.xml", "Target=\"linux\"", "Platform=\"linux\"");
+
+                run.Run("-e", @"esm\SamplePolicy.xml", "-s", @"esm\security-content.xml", "-m", "STRING");
+
+                Assert.Contains("\nCCSTargetTypesMapping.xml has some invalid entries.", run.Output);
+            }
+        }
+
+        [Fact]
         public void ModulesAndPlatformsLeftOutOfTheMigrationListsAreSkipped()
         {
             using (ConverterRun run = new ConverterRun())
