@@ -20,7 +20,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             // A title match also merges policyY's messages into policyX, so this comparison
             // changes policyX and is called for that effect as well as for the result.
-            if (policyX.CheckTitle.Equals(policyY.CheckTitle, StringComparison.InvariantCultureIgnoreCase))
+            if (String.Equals(policyX.CheckTitle, policyY.CheckTitle, StringComparison.InvariantCultureIgnoreCase))
             {
                 foreach (ESMMessageRecord record in policyY.EsmMessageRecords)
                 {
@@ -39,7 +39,8 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         }
 
         /// <summary>
-        /// The hash comes from CheckTitle alone; a null title hashes to 0.
+        /// The hash comes from CheckTitle alone, ignoring case as Equals does; a null title hashes
+        /// to 0.
         /// </summary>
         public int GetHashCode(ESMPolicyCheckEx policy)
         {
@@ -47,7 +48,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             if (Object.ReferenceEquals(policy, null)) return 0;
 
             // Get hash code for the CheckTitle field if it is not null.
-            int policyName = policy.CheckTitle == null ? 0 : policy.CheckTitle.GetHashCode();
+            int policyName = policy.CheckTitle == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(policy.CheckTitle);
 
             // Return the hash code of the check title.
             return policyName;

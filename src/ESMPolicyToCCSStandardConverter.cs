@@ -67,9 +67,10 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             XmlSerializer serializer = new XmlSerializer(typeof(ESMPolicy));
             _esmPolicy = (ESMPolicy)serializer.Deserialize(reader);
-            // Everything before the last backslash, e.g. "C:\p\pol.xml" gives "C:\p". A path with
-            // no backslash makes LastIndexOf return -1 and Substring throw.
-            _esmPolicyDirectory = esmPolicyFilePath.Substring(0, esmPolicyFilePath.LastIndexOf('\\'));
+            reader.Close();
+            // Everything before the last backslash or slash, e.g. "C:\p\pol.xml" gives "C:\p". The
+            // path is a full one, so it holds at least one of them.
+            _esmPolicyDirectory = esmPolicyFilePath.Substring(0, esmPolicyFilePath.LastIndexOfAny(new char[] { '\\', '/' }));
 
             // load app modules map
             LoadAppModulesMapFromXml();
@@ -123,8 +124,8 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
         /// <summary>
         /// Reads AppModule.xml from the current working directory, not the policy's directory.
-        /// Every element with attributes must carry both attributes or the whole load throws. A
-        /// repeated prefix overwrites the earlier one, ignoring case.
+        /// Every element with attributes below the root must carry both attributes or the whole
+        /// load throws. A repeated prefix overwrites the earlier one, ignoring case.
         /// </summary>
         public void LoadAppModulesMapFromXml()
         {
@@ -137,7 +138,8 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             while (reader.Read())
             {
-                if (reader.HasAttributes)
+                // The XML declaration and the root element sit at depth 0 and are no entries.
+                if (reader.Depth > 0 && reader.HasAttributes)
                 {
                     string xmlElement1 = reader.GetAttribute("shortnamestartwith");
                     string xmlElement2 = reader.GetAttribute("assettarget");
@@ -150,6 +152,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                     _esmAppModulesMap[xmlElement1] = xmlElement2;
                 }
             }
+            reader.Close();
         }
 
         #region Public Interfaces

@@ -840,7 +840,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             if (PatchID.StartsWith("f-"))
             {
-                PatchStrBegin = PatchID.IndexOf('-');
+                PatchStrBegin = PatchID.IndexOf('-') + 1;
                 if (PatchStrBegin < 0)
                 {
                     PatchStrBegin = 0;

@@ -184,11 +184,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         }
         public void AddTargetTypeToCCSCheck(ref Check ccsCheck)
         {
-            if (this._includeSingleAsset)
+            if (this._includeSingleAsset && this.CCSTargetType != null)
             {
                 ccsCheck.SourceTypes.Add(this.CCSTargetType);
             }
-            if (this._includeESMAgent)
+            if (this._includeESMAgent && this.ESMTargetType != null)
             {
                 ccsCheck.SourceTypes.Add(this.ESMTargetType);
             }
@@ -432,8 +432,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             RegisterHandledChecks();
 
             Logger.DisplayAndLogMessage(LogMessageLevels.Comment, "Generating CCS section for ESM OS Version '{0}'.", new object[] {_currentESMPlatform.Name});
-            // The section is named after the CCS target type, so FillTargetType must have set it;
-            // if only the ESM type mapped, that name is read from a null target type and throws.
+            // The section is named after the CCS target type, which FillTargetType has set.
             Policy sectionForESMOSPlatform = ESMStandard.CreateAndInitializeSection(_currentCCSTargetType.Name);
             AddESMPolicyChecksToCCSSection(ref sectionForESMOSPlatform, currentESMPlatform.ESMPolicyChecks, ref securityContentReader);
 
@@ -460,10 +459,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             {
                 Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", new object[] { _currentESMPlatform.Name });
             }
-            // A platform counts as migratable when either target type maps; only one of them may
-            // be null, and AddTargetTypeToCCSCheck adds that null to the source types if its
-            // include flag is set.
-            return CCSTargetType != null || ESMTargetType != null;
+            // A platform counts as migratable when its CCS target type maps, since its section is
+            // named after it; a missing ESM target type is left out of the source types.
+            return CCSTargetType != null;
         }
         public int AddESMPolicyChecksToCCSSection(ref Policy esmSection, List<Alvovio.CSM.ESM.ESMPolicyToCCSStandard.ESMPolicyCheck> esmPolicyChecks, ref SecurityContentReader securityContentReader)
         {
@@ -687,8 +685,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             Check check = this.CreateAndInitializeCheck("Is any ESM message suppressed?", Alvovio.CSM.ESM.ESMPolicyToCCSStandardConverter.LocalizableResources.STR_IS_MESSAGE_SUPPRESSED);
             check.Algorithm = this.GenerateAlgorithmForSupressedMessage(ccsTargetType, moduleLongName);
             check.SourceTypes = new TargetTypesCollection();
-            // Target types are added only when they are non-null, unlike AddTargetTypeToCCSCheck,
-            // which adds them unchecked.
+            // Target types are added only when they are non-null, as in AddTargetTypeToCCSCheck.
             if (this._includeSingleAsset && ccsTargetType != null)
             {
                 check.SourceTypes.Add(ccsTargetType);

@@ -6,8 +6,8 @@ using Alvovio.CCS.Business.Standards.Schema;
 namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 {
     /// <summary>
-    /// Acts as its own enumerator, so only one pass can run at a time. Reset is not called by
-    /// GetEnumerator, so a second foreach over the same instance yields nothing until Reset.
+    /// Acts as its own enumerator, so only one pass can run at a time. GetEnumerator resets the
+    /// cursor, so each foreach starts from the first record.
     /// </summary>
     public class SubList : System.Collections.IEnumerable, System.Collections.IEnumerator, ICloneable
     {
@@ -59,6 +59,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         }
         public System.Collections.IEnumerator GetEnumerator()
         {
+            Reset();
             return this;
         }
         public bool MoveNext()
@@ -194,6 +195,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                     Logger.DisplayAndLogException(ex);
                 }
             }
+            file.Close();
         }
 
         public void DisplayContent()
@@ -271,12 +273,12 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 {
                     if (trimOpen == false)
                     {
-                        // A closing quote that follows unquoted text ends the token there, without
-                        // consuming the quote.
+                        // A quote that follows unquoted text ends the token there, without
+                        // consuming the quote: line keeps the rest from the quote on.
                         TokenStr = TokenStr.Trim();
                         if (TokenStr.Length > 0)
                         {
-                            addSpace = true;
+                            line = (line.Substring(curIndex - 1)).Trim();
                             break;
                         }
                         trimOpen = true;

@@ -36,8 +36,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         private const string XPathQueryToRetrieveTitleofStringID =
             @"/security-content/message-category-mappings/message[./@m='{0}']";
 
+        /// <summary>
+        /// The title placeholder takes an XPath string expression, quotes included.
+        /// </summary>
         private const string XPathQueryRetrieveNemericID =
-            @"/security-content/check-message-mappings/module[./@shortname='{0}' and ./@plat='{1}']/check/msg[./@title='{2}']";
+            @"/security-content/check-message-mappings/module[./@shortname='{0}' and ./@plat='{1}']/check/msg[./@title={2}]";
 
         private XmlDocument _xmlSecurityContent;
 
@@ -146,7 +149,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             XmlNode msgNodeGeneratedByCheck = _xmlSecurityContent.SelectSingleNode(string.Format(XPathQueryToRetrieveTitleofStringID, StringID));
             Title = msgNodeGeneratedByCheck.CreateNavigator().GetAttribute("title", string.Empty);
-            XmlNodeList msgNodesGeneratedByCheck = _xmlSecurityContent.SelectNodes(string.Format(XPathQueryRetrieveNemericID, moduleShortName, esmOSPlatform, Title));
+            // The title is joined from quoted pieces, so an apostrophe in it stays part of the text.
+            string titleExpression = "concat('', '" + Title.Replace("'", "', \"'\", '") + "')";
+            XmlNodeList msgNodesGeneratedByCheck = _xmlSecurityContent.SelectNodes(string.Format(XPathQueryRetrieveNemericID, moduleShortName, esmOSPlatform, titleExpression));
 
             foreach (XmlNode msgNodeGeneratedByCheckID in msgNodesGeneratedByCheck)
             {

@@ -41,15 +41,16 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         }
 
         /// <summary>
-        /// Order matters: options are parsed first, then validated, then the target type settings
-        /// are checked. Any failure throws a plain Exception with a user-facing message.
+        /// Order matters: options are parsed first, then the target type settings are checked,
+        /// then the options are validated, which creates the output file last. Any failure throws a
+        /// plain Exception with a user-facing message.
         /// </summary>
         public void Initialize(string[] arguments)
         {
             ProcessCommandLineOptions(arguments);
             Logger.DisplayAndLogMessage(Alvovio.Logging.LogMessageLevels.INFO, "Validating input parameters.");
-            ValidateInputParameters();
             ValidateTargetTypeIncludesSetting();
+            ValidateInputParameters();
         }
 
         private void ValidateTargetTypeIncludesSetting()
@@ -253,16 +254,16 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             {
                 _outputStandardFilePath = _outputStandardFilePath + Path.DirectorySeparatorChar + outputFileName;
             }
-            // Creating and closing the file at once shows early that the output path can be
-            // written to. It also leaves an empty file there, and the file stays even when no
-            // standard is saved later.
-            File.Create(_outputStandardFilePath).Dispose();
-            // This check comes after the output file has been created, so a run missing '-m' still
-            // leaves that empty file behind.
+            // This check comes before the output file is created, so a run missing '-m' leaves
+            // an existing file as it was.
             if (_messageExpression == MessageExpressionOption.NOT_DEFINED)
             {
                 throw new Exception("Mandatory option '-m' not specified. See usage.");
             }
+            // Creating and closing the file at once shows early that the output path can be
+            // written to. It also leaves an empty file there, and the file stays even when no
+            // standard is saved later.
+            File.Create(_outputStandardFilePath).Dispose();
         }
 
         public void CreateCCSStandard()

@@ -18,9 +18,12 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             string localExpression = expression;
             if (ContainsWildcard(expression))
             {
-                // Underscores are bracketed first because '?' becomes '_' next. Doing it the other
-                // way round would escape the translated wildcards too. For example "a_*?" becomes
-                // "a[_]%_". Without a wildcard the string is returned unchanged.
+                // Brackets, percent signs and underscores are bracketed first, brackets before the
+                // others, because '*' and '?' become '%' and '_' next. Doing it the other way round
+                // would escape the translated wildcards too. For example "a_*?" becomes "a[_]%_".
+                // Without a wildcard the string is returned unchanged.
+                localExpression = localExpression.Replace("[", "[[]");
+                localExpression = localExpression.Replace("%", "[%]");
                 localExpression = localExpression.Replace("_", "[_]");
                 localExpression = localExpression.Replace('*', '%');
                 localExpression = localExpression.Replace('?', '_');

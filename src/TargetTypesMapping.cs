@@ -29,9 +29,10 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             while (reader.Read())
             {
-                // Every element that has attributes is treated as a mapping entry, so every such
-                // element needs a Target attribute or loading throws.
-                if (reader.HasAttributes)
+                // Every element below the root that has attributes is treated as a mapping entry,
+                // so every such element needs a Target attribute or loading throws. The XML
+                // declaration and the root element sit at depth 0.
+                if (reader.Depth > 0 && reader.HasAttributes)
                 {
                     string ePO130Platform = reader.GetAttribute("Target");
                     string targetTypeUID = reader.GetAttribute("TargetTypeUID");
@@ -54,6 +55,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                     }
                 }
             }
+            reader.Close();
         }
 
         private static void LoadESMTargetTypesForPlatforms()
@@ -67,7 +69,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             while (reader.Read())
             {
-                if (reader.HasAttributes)
+                if (reader.Depth > 0 && reader.HasAttributes)
                 {
                     string esmOSPlatform = reader.GetAttribute("ESMOSPlatform");
                     string targetTypeUID = reader.GetAttribute("TargetTypeUID");
@@ -87,6 +89,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                     }
                 }
             }
+            reader.Close();
         }
 
         private static Dictionary<string, TargetType> PlatformToCCSTargetTypeMap

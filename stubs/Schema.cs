@@ -367,11 +367,6 @@ namespace Alvovio.CCS.Business.Standards.Schema
             w.WriteStartElement(element);
             foreach (TargetType targetType in targetTypes)
             {
-                // The converter may add a target type that has no mapping; it is left out.
-                if (targetType == null)
-                {
-                    continue;
-                }
                 w.WriteStartElement("targettype");
                 w.WriteAttributeString("uid", targetType.UID.ToString().ToUpperInvariant());
                 w.WriteAttributeString("name", targetType.Name);

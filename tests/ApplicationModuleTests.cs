@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Xml;
 using Xunit;
@@ -20,6 +21,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
             using (ConverterRun run = new ConverterRun())
             {
                 run.SetSetting("include_esm_agent", "false");
+                // On win2k8 the check's title differs only in case, and it is still the same check.
+                run.Replace(Path.Combine("esm", "security-content.xml"), "plat=\"win2k8\" name_code=\"MOD_DB2ACCT\">\n      <check letter=\"p\" title_code=\"CHK_DB2_P\" title=\"DB2 password policy\"",
+                    "plat=\"win2k8\" name_code=\"MOD_DB2ACCT\">\n      <check letter=\"p\" title_code=\"CHK_DB2_P_WIN\" title=\"DB2 Password Policy\"");
 
                 XmlDocument standard = run.Convert("-m", "STRING");
 
@@ -28,6 +32,24 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
                 Assert.Equal(new[] { "ESM.Message.StringID != 'DB2_PWLEN'", "ESM.Message.StringID != 'DB2_PWEXP'", "ESM.Message.StringID != 'DB2_LOCKOUT'" }, ConverterRun.Results(check));
                 Assert.Equal(new[] { "3F2A6C1E-52A4-4C0B-9C55-0B6C1D2E8A07" }, SourceTypes(check, "uid"));
                 Assert.NotNull(standard.SelectSingleNode(DB2Sections + "/check[@name='Is any ESM message suppressed?']"));
+            }
+        }
+
+        [Fact]
+        public void MappingFilesMayHaveADeclarationAndANamespace()
+        {
+            using (ConverterRun run = new ConverterRun())
+            {
+                foreach (string file in new[] { "AppModule.xml", "CCSTargetTypesMapping.xml", "ESMTargetTypesMapping.xml" })
+                {
+                    run.Replace(file, "<!--", "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<!--");
+                }
+                run.Replace("AppModule.xml", "<AppModules>", "<AppModules xmlns=\"urn:sample\">");
+
+                XmlDocument standard = run.Convert("-m", "STRING");
+
+                Assert.Equal(new[] { "3F2A6C1E-52A4-4C0B-9C55-0B6C1D2E8A07" }, SourceTypes(standard.SelectSingleNode(SingleAssetCheck), "uid"));
+                Assert.Equal(new[] { "3F2A6C1E-52A4-4C0B-9C55-0B6C1D2E8A01", "7B1D0E44-1C3E-4F6A-8D2B-5E0A9C3F1B01" }, SourceTypes(standard.SelectSingleNode(ConverterRun.Section("Account Integrity", "win2k8", "Non-Template Based Checks") + "/check"), "uid"));
             }
         }
 

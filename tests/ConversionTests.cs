@@ -88,11 +88,13 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
             {
                 Directory.CreateDirectory(Path.Combine(run.Folder, "out"));
 
-                run.Run("-e", @"esm\SamplePolicy.xml", "-s", @"esm\security-content.xml", "-m", "STRING", "-o", "mine.xml");
+                // The policy's folder, where its templates are, is also found from a path with slashes.
+                run.Run("-e", "esm/SamplePolicy.xml", "-s", "esm/security-content.xml", "-m", "STRING", "-o", "mine.xml");
                 run.Run("-e", @"esm\SamplePolicy.xml", "-s", @"esm\security-content.xml", "-m", "STRING", "-o", "out");
 
                 Assert.False(File.Exists(Path.Combine(run.Folder, "Standard - SamplePolicy.xml")));
                 Assert.NotEmpty(run.Load("mine.xml").SelectNodes(AccountWin2k8Checks).Cast<XmlNode>());
+                Assert.NotNull(run.Load("mine.xml").SelectSingleNode(ConverterRun.Section("Registry", "win2k8", "Template Based Checks")));
                 Assert.NotEmpty(run.Load(Path.Combine("out", "Standard - SamplePolicy.xml")).SelectNodes(AccountWin2k8Checks).Cast<XmlNode>());
             }
         }
@@ -127,11 +129,14 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
                 {
                     run.SetSetting(setting, "false");
                 }
+                string standard = Path.Combine(run.Folder, "Standard - SamplePolicy.xml");
+                File.WriteAllText(standard, "earlier standard");
 
                 run.Run(arguments);
 
                 Assert.Contains("\n" + error, run.Output);
                 Assert.DoesNotContain("Starting conversion", run.Output);
+                Assert.Equal("earlier standard", File.ReadAllText(standard));
             }
         }
 
@@ -145,6 +150,29 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
                 run.Run("-e", @"esm\SamplePolicy.xml", "-s", @"esm\security-content.xml", "-m", "STRING");
 
                 Assert.Contains("\nCCSTargetTypesMapping.xml has some invalid entries.", run.Output);
+            }
+        }
+
+        [Fact]
+        public void APlatformMissingFromAMappingFile()
+        {
+            using (ConverterRun run = new ConverterRun())
+            {
+                run.Replace("CCSTargetTypesMapping.xml", "Target=\"linux\"", "Target=\"unmapped\"");
+
+                XmlDocument standard = run.Convert("-m", "STRING");
+
+                Assert.Contains("ESM OS Version 'linux' is not supported. Skipping migration of checks enabled for it.", run.Output);
+                Assert.Equal(new[] { "win2k8" }, standard.SelectNodes(ConverterRun.Section("Account Integrity") + "/section/@name").Cast<XmlNode>().Select(n => n.Value));
+
+                // Without its ESM agent target type, the platform's checks keep their CCS target type.
+                run.Replace("CCSTargetTypesMapping.xml", "Target=\"unmapped\"", "Target=\"linux\"");
+                run.Replace("ESMTargetTypesMapping.xml", "ESMOSPlatform=\"linux\"", "ESMOSPlatform=\"unmapped\"");
+
+                standard = run.Convert("-m", "STRING");
+
+                XmlNode check = standard.SelectSingleNode(ConverterRun.Section("Account Integrity", "linux", "Non-Template Based Checks") + "/check");
+                Assert.Equal(new[] { "3F2A6C1E-52A4-4C0B-9C55-0B6C1D2E8A03" }, check.SelectNodes("sourcetypes/targettype/@uid").Cast<XmlNode>().Select(n => n.Value));
             }
         }
 

@@ -20,6 +20,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
         {
             using (ConverterRun run = new ConverterRun())
             {
+                // A quote right after an unquoted word starts the next word.
+                run.Replace(Path.Combine("esm", "template", "winpatch.p2k8"), "\"Print spooler update\" \"2\" \"O\"", "\"Print spooler update\" 2\"O\"");
+
                 XmlNodeList checks = run.Convert("-m", "STRING").SelectNodes(Win2k8PatchChecks);
 
                 Assert.Equal(new[] { "Is mandatory patch KB4012212 (Security update for the SMB server) installed?", "Is optional patch KB3170455 (Print spooler update) installed?", "Is optional patch KB3023266 (Kernel update) installed?", "Is forbidden patch KB0000001 (Withdrawn hotfix) absent?" },

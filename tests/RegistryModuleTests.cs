@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Xml;
 using Xunit;
@@ -24,6 +25,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
                 Assert.Equal(@"= 'HKEY_LOCAL_MACHINE\SOFTWARE\Policies\Firewall'", keyName.GetAttribute("operator") + " " + keyName.GetAttribute("value"));
                 Assert.Equal(new[] { "ESM.Message.StringID !~ 'REGKEY_NOT_FOUND'" }, ConverterRun.Results(checks[0]));
                 Assert.Equal(new[] { "ESM.Message.StringID !~ 'REGKEY_FORBIDDEN'" }, ConverterRun.Results(checks[1]));
+
+                // A message title with an apostrophe is looked up as it is.
+                run.Replace(Path.Combine("esm", "security-content.xml"), "title=\"Registry key not found\"", "title=\"Registry key wasn't found\"");
 
                 checks = run.Convert("-m", "NUMERIC").SelectNodes(RegistryChecks);
 
