@@ -182,6 +182,38 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             ccsCheck.AccessComplexity = cia.GetAccessComplexity();
             ccsCheck.AccessVector = cia.GetAccessVector();
         }
+        /// <summary>
+        /// Builds a template-based check with the ratings of its config entry; with no message
+        /// records it is not migrated and null is returned.
+        /// </summary>
+        protected Check CreateCCSCheckFromCheckInfo(string checkName, string checkDescription, CheckInfoElement checkInfoElement, List<ESMMessageRecord> listESMMessageRecords)
+        {
+            Check check = null;
+            if (listESMMessageRecords == null || listESMMessageRecords.Count <= 0)
+            {
+                Logger.DisplayAndLogMessage(LogMessageLevels.Warning,
+                    "ESM check '{0}' does not generate any security messages. This check will not be migrated.",
+                    checkName);
+            }
+            else
+            {
+                check = CreateAndInitializeCheck(checkName, checkDescription);
+                if (check != null)
+                {
+                    ExtractCIARatings(checkInfoElement, ref check);
+
+                    Logger.DisplayAndLogMessage(LogMessageLevels.Informational,
+                        "Generating CCS check for ESM check '{0}'.",
+                        checkName);
+                    check.SourceTypes = new TargetTypesCollection();
+                    this.AddTargetTypeToCCSCheck(ref check);
+                    check.Algorithm = GenerateAlgorithmForCCSCheck(checkName,
+                        listESMMessageRecords,
+                        this.ModuleLongName);
+                }
+            }
+            return check;
+        }
         public void AddTargetTypeToCCSCheck(ref Check ccsCheck)
         {
             if (this._includeSingleAsset && this.CCSTargetType != null)

@@ -294,8 +294,6 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             ref PatchTemplateItem item,
             ref CheckInfoElement checkInfoElement)
         {
-            Check check = null;
-
             List<ESMMessageRecord> listESMMessageRecords = GetESMCheckMessageMap(
                 ref securityContentReader,
                 ref checkInfoElement,
@@ -311,37 +309,14 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             {
                 checkName = string.Format("Is latest SERVICE PACK installed?");
             }
-            if (listESMMessageRecords == null || listESMMessageRecords.Count <= 0)
+            string ccsCheckDescription = checkInfoElement.DefaultDescription;
+            // An architecture, when present, is added to the description, for example "desc -
+            // x64".
+            if (item.GetArchitecture().Length > 0)
             {
-                Logger.DisplayAndLogMessage(LogMessageLevels.Warning,
-                    "ESM check '{0}' does not generate any security messages. This check will not be migrated.",
-                    checkName);
+                ccsCheckDescription = ccsCheckDescription + " - " + item.GetArchitecture();
             }
-            else
-            {
-                string ccsCheckDescription = checkInfoElement.DefaultDescription;
-                // An architecture, when present, is added to the description, for example "desc -
-                // x64".
-                if (item.GetArchitecture().Length > 0)
-                {
-                    ccsCheckDescription = ccsCheckDescription + " - " + item.GetArchitecture();
-                }
-                check = CreateAndInitializeCheck(checkName, ccsCheckDescription);
-                if (check != null)
-                {
-                    ExtractCIARatings(checkInfoElement, ref check);
-
-                    Logger.DisplayAndLogMessage(LogMessageLevels.Informational,
-                        "Generating CCS check for ESM check '{0}'.",
-                        checkName);
-                    check.SourceTypes = new TargetTypesCollection();
-                    this.AddTargetTypeToCCSCheck(ref check);
-                    check.Algorithm = GenerateAlgorithmForCCSCheck(checkName,
-                        listESMMessageRecords,
-                        this.ModuleLongName);
-                }
-            }
-            return check;
+            return CreateCCSCheckFromCheckInfo(checkName, ccsCheckDescription, checkInfoElement, listESMMessageRecords);
         }
 
         public List<ESMMessageRecord> GetESMCheckMessageMap(

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Alvovio.Logging;
 
 using Alvovio.CCS.Business.Standards.Schema;
 
@@ -107,31 +106,10 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             ref RegistryTemplateItem item,
             ref CheckInfoElement checkInfoElement)
         {
-            Check check = null;
             string checkName = string.Format(checkInfoElement.CheckNameFormat, item.GetKeyName());
             List<ESMMessageRecord> listESMMessageRecords = GetESMCheckMessageMap(ref securityContentReader, ref checkInfoElement, ref item);
 
-            if (listESMMessageRecords.Count <= 0)
-            {
-                Logger.DisplayAndLogMessage(LogMessageLevels.Warning,
-                    "ESM check '{0}' does not generate any security messages. This check will not be migrated.",
-                    checkName);
-            }
-            else
-            {
-                check = CreateAndInitializeCheck(checkName, checkInfoElement.DefaultDescription);
-                ExtractCIARatings(checkInfoElement, ref check);
-
-                Logger.DisplayAndLogMessage(LogMessageLevels.Informational,
-                    "Generating CCS check for ESM check '{0}'.",
-                    checkName);
-                check.SourceTypes = new TargetTypesCollection();
-                this.AddTargetTypeToCCSCheck(ref check);
-                check.Algorithm = GenerateAlgorithmForCCSCheck(checkName,
-                    listESMMessageRecords,
-                    this.ModuleLongName);
-            }
-            return check;
+            return CreateCCSCheckFromCheckInfo(checkName, checkInfoElement.DefaultDescription, checkInfoElement, listESMMessageRecords);
         }
 
         /// <summary>
