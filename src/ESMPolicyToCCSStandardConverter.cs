@@ -207,18 +207,18 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                         // target. A module whose target matches none of the cases adds none.
                         switch (policyModule.AssetTarget)
                         {
-                            case "DB2 Database":
-                                if (AppConfigData.IsCustomTarget("DB2 Database") == false) continue;
+                            case CustomTargetTypeXmlConstant.DB2_ASSET_TYPE:
+                                if (AppConfigData.IsCustomTarget(CustomTargetTypeXmlConstant.DB2_ASSET_TYPE) == false) continue;
                                 TargetType db2TargetType = new TargetType("<targettype xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xsi:noNamespaceSchemaLocation=\"..\\..\\..\\..\\..\\..\\..\\XMLSpecifications\\Content\\SourceType.xsd\">  <UID>950E7094-2628-4E34-853A-2887F7B80FCD</UID>  <name>DB2 Databases-Custom</name>  <description>All DB2 Databases</description>  <assetfilter assettype=\"symc-csm-AssetSystem-Asset-DB2-DB\">(&amp;(objectCategory=symc-csm-AssetSystem-Asset-DB2-DB)(symc-csm-AssetSystem-Asset-DB2-DB-DBname=*))</assetfilter>  <mosfilter entity=\"DB2.DATABASE\"><![CDATA[(DB2.DATABASE.DBname Like '%')]]></mosfilter>   <iscustom>true</iscustom></targettype>");
                                 targetTypes.Add(db2TargetType);
                                 break;
-                            case "Sybase Server":
-                                if (AppConfigData.IsCustomTarget("Sybase Server") == false) continue;
+                            case CustomTargetTypeXmlConstant.SYBASE_ASSET_TYPE:
+                                if (AppConfigData.IsCustomTarget(CustomTargetTypeXmlConstant.SYBASE_ASSET_TYPE) == false) continue;
                                 TargetType sybaseTargetType = new TargetType("<targettype xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xsi:noNamespaceSchemaLocation=\"..\\..\\..\\..\\..\\..\\..\\XMLSpecifications\\Content\\SourceType.xsd\">  <UID>FB6AD5D2-FDC6-4DA5-9AB5-A107359EDD94</UID>  <name>Sybase Servers-Custom</name>  <description>All Sybase Servers</description>  <assetfilter assettype=\"symc-csm-AssetSystem-Asset-SYBASE-SV\">(&amp;(objectCategory=symc-csm-AssetSystem-Asset-SYBASE-SV)(symc-csm-AssetSystem-Asset-SYBASE-SV-InstanceName=*))</assetfilter>  <mosfilter entity=\"SYBASE.SERVER\"><![CDATA[(SYBASE.SERVER.InstanceName Like '%')]]></mosfilter>  <iscustom>true</iscustom></targettype>");
                                 targetTypes.Add(sybaseTargetType);
                                 break;
-                            case "ESX Server":
-                                if (AppConfigData.IsCustomTarget("ESX Server") == false) continue;
+                            case CustomTargetTypeXmlConstant.ESX_ASSET_TYPE:
+                                if (AppConfigData.IsCustomTarget(CustomTargetTypeXmlConstant.ESX_ASSET_TYPE) == false) continue;
                                 TargetType esxiTargetType = new TargetType("<targettype xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xsi:noNamespaceSchemaLocation=\"..\\..\\..\\..\\..\\..\\..\\XMLSpecifications\\Content\\SourceType.xsd\">  <UID>FD2EB7BE-69E9-4D5B-955A-30E01765EF1D</UID>  <name>All VMware ESXI Machines-Custom</name>  <description>Machines with any version of VMware ESXI</description>  <assetfilter assettype=\"symc-csm-AssetSystem-Asset-VMWare-Machine\">(&amp;(objectCategory=symc-csm-AssetSystem-Asset-VMWare-Machine)(symc-csm-AssetSystem-Asset-VMWare-Machine-OSDistributionField=*VMware ESX*))</assetfilter>  <mosfilter entity=\"VMware.EsxiMachines\"><![CDATA[VMware.EsxiMachines.OSDistributionField Like '%VMware ESX%']]></mosfilter>  <iscustom>true</iscustom></targettype>");
                                 targetTypes.Add(esxiTargetType);
                                 break;

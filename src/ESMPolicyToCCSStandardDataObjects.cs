@@ -369,11 +369,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 System.Xml.XPath.XPathNavigator xmlNavigator = fXML.CreateNavigator();
 
                 //get the mos entity name
-                System.Xml.XPath.XPathNodeIterator nodeIter = xmlNavigator.Select("algotemplate/mosfields");
+                System.Xml.XPath.XPathNodeIterator nodeIter = xmlNavigator.Select(ESMConstants.MOSFIELDSPATH);
                 // If there is no mosfields node, Current is left on the root and the attribute
                 // read gives an empty string.
                 nodeIter.MoveNext();
-                MOSEntityName = nodeIter.Current.GetAttribute("mosentityname", "");
+                MOSEntityName = nodeIter.Current.GetAttribute(ESMConstants.ALGOATTRIBMOSENTITYNAME, "");
 
                 //get the mos filed iterator
                 System.Xml.XPath.XPathNodeIterator nodeFieldsIter = nodeIter.Clone();
@@ -422,11 +422,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             filter.FilterOperator = filterOperator;
 
-            CreateFilter policyFilter = new CreateFilter("=", policyName);
-            CreateFilter moduleFilter = new CreateFilter("=", moduleName);
+            CreateFilter policyFilter = new CreateFilter(ESMConstants.EqualsOperator, policyName);
+            CreateFilter moduleFilter = new CreateFilter(ESMConstants.EqualsOperator, moduleName);
 
-            filter.FilterText.Add(policyFilter.GetFilterText("ESM.Message.PolicyName"));
-            filter.FilterText.Add(moduleFilter.GetFilterText("ESM.Message.ModuleName"));
+            filter.FilterText.Add(policyFilter.GetFilterText(ESMConstants.MessageEntity_PolicyNameField));
+            filter.FilterText.Add(moduleFilter.GetFilterText(ESMConstants.MessageEntity_ModuleNameField));
 
             dcQuery.FilterCollection.Filters.Add(filter);
 
@@ -463,13 +463,13 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             // ** When we have module name as "[ALL ESM Modules]",
             // for some reason it creates issues while running DC Query.
-            if (Field == "ESM.Message.ModuleName")
+            if (Field == ESMConstants.MessageEntity_ModuleNameField)
             {
                 _Value = "[" + _Value + "]";
             }
 
             // Quotes inside the value are not escaped.
-            fitlterText.Value =  String.Format("'{0}'",_Value);
+            fitlterText.Value =  String.Format(ESMConstants.ValueFormat,_Value);
 
             return fitlterText;
         }

@@ -231,11 +231,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         private Expression GenerateModuleRanExpression(string policyName, string moduleLongName)
         {
             Expression expression = new Expression();
-            expression.Name = "ModuleRan";
+            expression.Name = ESMConstants.ModuleRanExpressionName;
             expression.DefaultOutCome = DefaultOutcome.True;
             expression.RollUp = RollUp.All;
             expression.Text = new FieldOperatorValue();
-            expression.Text.Field = "ESM.Message.StringID";
+            expression.Text.Field = ESMConstants.MessageEntity_StringIDField;
             expression.Text.Operator = "is not";
             expression.Text.Value = "null";
             expression.Selectors = GenerateSelectorsForPolicyAndModule(policyName, moduleLongName);
@@ -250,13 +250,13 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         private Expression GenerateNoErrorExpression(string policyName, string moduleLongName)
         {
             Expression expression = new Expression();
-            expression.Name = "NoError";
+            expression.Name = ESMConstants.NoErrorExpressionName;
             expression.DefaultOutCome = DefaultOutcome.True;
             expression.RollUp = RollUp.All;
             expression.Text = new FieldOperatorValue();
-            expression.Text.Field = "ESM.Message.IsError";
-            expression.Text.Operator = "=";
-            expression.Text.Value = string.Format("'{0}'", "False");
+            expression.Text.Field = ESMConstants.MessageEntity_IsErrorField;
+            expression.Text.Operator = ESMConstants.EqualsOperator;
+            expression.Text.Value = string.Format(ESMConstants.ValueFormat, ESMConstants.FalseValue);
             expression.Selectors = GenerateSelectorsForPolicyAndModule(policyName, moduleLongName);
             if (this._checkForSuppressedMessages)
             {
@@ -273,7 +273,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             // Unknown when those expressions hold but NoError fails, and False otherwise. NoError
             // is referenced by name here, so it must be added to the expression collection after
             // this predicate is built and must keep that exact name.
-            string retVal = string.Format("IF ({0}) THEN ( IF ([{1}]) THEN ([True]) ELSE ([Unknown])) ELSE ([False])", expressionForAllESMStringIDs, "NoError");
+            string retVal = string.Format(ESMConstants.PredicateFormat, expressionForAllESMStringIDs, ESMConstants.NoErrorExpressionName);
             return retVal;
         }
 
@@ -292,18 +292,18 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             {
                 if (!isFirstExpression)
                 {
-                    predicate += " and ";
+                    predicate += ESMConstants.AndOperator;
                 }
                 else
                 {
-                    predicate += "(";
+                    predicate += ESMConstants.OpeningParanthesis;
                     isFirstExpression = false;
                 }
                 // Trim removes only leading and trailing single quotes; quotes inside a name are
                 // kept.
-                predicate += string.Format("[{0}]", expression.Name.Trim(charsToTrim));
+                predicate += string.Format(ESMConstants.PredicateExpressionFormat, expression.Name.Trim(charsToTrim));
             }
-            predicate += ")";
+            predicate += ESMConstants.ClosingParanthesis;
             return predicate;
         }
 
@@ -318,14 +318,14 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             selector.FieldOpValues = new List<FieldOperatorValue>();
 
             FieldOperatorValue policyNameSelector = new FieldOperatorValue();
-            policyNameSelector.Field = "ESM.Message.PolicyName";
-            policyNameSelector.Operator = "=";
-            policyNameSelector.Value = string.Format("'{0}'", policyName);
+            policyNameSelector.Field = ESMConstants.MessageEntity_PolicyNameField;
+            policyNameSelector.Operator = ESMConstants.EqualsOperator;
+            policyNameSelector.Value = string.Format(ESMConstants.ValueFormat, policyName);
             selector.FieldOpValues.Add(policyNameSelector);
 
             FieldOperatorValue moduleShortNameSelector = new FieldOperatorValue();
-            moduleShortNameSelector.Field = "ESM.Message.ModuleName";
-            moduleShortNameSelector.Operator = "=";
+            moduleShortNameSelector.Field = ESMConstants.MessageEntity_ModuleNameField;
+            moduleShortNameSelector.Operator = ESMConstants.EqualsOperator;
             // The module value is wrapped in square brackets inside the quotes, for example
             // 'Registry' becomes '[Registry]'.
             moduleShortNameSelector.Value = string.Format("'[{0}]'", moduleLongName);
@@ -339,7 +339,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             if (nameField.IsValid())
             {
                 FieldOperatorValue identifier = new FieldOperatorValue();
-                identifier.Field = "ESM.Message.MessageName";
+                identifier.Field = ESMConstants.MessageEntity_NameField;
                 identifier.Operator = nameField.Operator;
                 identifier.Value = "'" + nameField.Value + "'";
                 selector.FieldOpValues.Add(identifier);
@@ -353,7 +353,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             if (infoField.IsValid())
             {
                 FieldOperatorValue infoFieldValue = new FieldOperatorValue();
-                infoFieldValue.Field = "ESM.Message.Information";
+                infoFieldValue.Field = ESMConstants.MessageEntity_InfoField;
                 infoFieldValue.Operator = infoField.Operator;
                 infoFieldValue.Value = "'" + infoField.Value + "'";
                 selector.FieldOpValues.Add(infoFieldValue);
@@ -400,14 +400,14 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             expression.Text = new FieldOperatorValue();
             if (_messageExpression == StandardCreator.MessageExpressionOption.NUMERIC)
             {
-                expression.Text.Field = "ESM.Message.ID";
+                expression.Text.Field = ESMConstants.MessageEntity_NumericIDField;
             }
             else
             {
-                expression.Text.Field = "ESM.Message.StringID";
+                expression.Text.Field = ESMConstants.MessageEntity_StringIDField;
             }
             expression.Text.Operator = esmMessageRecord.MessageIDField.Operator;
-            expression.Text.Value = string.Format("'{0}'", esmMessageRecord.MessageIDField.Value);
+            expression.Text.Value = string.Format(ESMConstants.ValueFormat, esmMessageRecord.MessageIDField.Value);
             expression.Selectors = GenerateSelectorsForPolicyAndModule(policyName, moduleLongName, esmMessageRecord);
             if (this._checkForSuppressedMessages)
             {
@@ -623,7 +623,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                     // Each record matches on the message ID being "!=" the ID, so every Result
                     // expression is true when that message was not raised. With the False default
                     // outcome, the check passes only when none of the check's messages appear.
-                    ESMOperatorValue messageIdentifier = new ESMOperatorValue("!=", messageID);
+                    ESMOperatorValue messageIdentifier = new ESMOperatorValue(ESMConstants.NotEqualsOperator, messageID);
                     // The name and info fields are left empty; the four-argument selector overload
                     // adds a MessageName or Information filter only when a field reports itself
                     // valid.
@@ -707,14 +707,14 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         public FieldOperatorValue GenerateDataFilterForSuppression()
         {
             FieldOperatorValue filterValue = new FieldOperatorValue();
-            filterValue.Field = "ESM.Message.IsSuppressed";
-            filterValue.Operator = "=";
-            filterValue.Value = string.Format("'{0}'", "False");
+            filterValue.Field = ESMConstants.MessageEntity_IsSuppressedField;
+            filterValue.Operator = ESMConstants.EqualsOperator;
+            filterValue.Value = string.Format(ESMConstants.ValueFormat, ESMConstants.FalseValue);
             return filterValue;
         }
         public Check GenerateCCSCheckForSuppressedMessages(TargetType ccsTargetType, TargetType esmTargetType, string moduleLongName)
         {
-            Check check = this.CreateAndInitializeCheck("Is any ESM message suppressed?", Alvovio.CSM.ESM.ESMPolicyToCCSStandardConverter.LocalizableResources.STR_IS_MESSAGE_SUPPRESSED);
+            Check check = this.CreateAndInitializeCheck(ESMConstants.Suppression_CheckName, Alvovio.CSM.ESM.ESMPolicyToCCSStandardConverter.LocalizableResources.STR_IS_MESSAGE_SUPPRESSED);
             check.Algorithm = this.GenerateAlgorithmForSupressedMessage(ccsTargetType, moduleLongName);
             check.SourceTypes = new TargetTypesCollection();
             // Target types are added only when they are non-null, as in AddTargetTypeToCCSCheck.
@@ -732,7 +732,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
         public Algorithm GenerateAlgorithmForSupressedMessage(TargetType targetType, string moduleLongName)
         {
-            Algorithm algorithm = this.CreateAndInitalizeAlgorithm("Is any ESM message suppressed?");
+            Algorithm algorithm = this.CreateAndInitalizeAlgorithm(ESMConstants.Suppression_CheckName);
             Expression expressionIsSuppressed = this.GenerateExpressionForIsSuppressed(moduleLongName, _policyName);
             Expression exprNoError = this.GenerateNoErrorExpression(_policyName, moduleLongName);
 
@@ -748,16 +748,16 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         public Expression GenerateExpressionForIsSuppressed(string moduleLongName, string policyName)
         {
             Expression expression = new Expression();
-            expression.Name = "IsSuppressed?";
+            expression.Name = ESMConstants.Suppression_ExpressionName;
             // The expression checks IsSuppressed = 'False' and defaults to True, so the check
             // passes when no message from the module is suppressed. No suppression filter is added
             // here, unlike the other expressions, since suppressed messages are what it looks for.
             expression.DefaultOutCome = DefaultOutcome.True;
             expression.RollUp = RollUp.All;
             expression.Text = new FieldOperatorValue();
-            expression.Text.Field = "ESM.Message.IsSuppressed";
-            expression.Text.Operator = "=";
-            expression.Text.Value = string.Format("'{0}'", "False");
+            expression.Text.Field = ESMConstants.MessageEntity_IsSuppressedField;
+            expression.Text.Operator = ESMConstants.EqualsOperator;
+            expression.Text.Value = string.Format(ESMConstants.ValueFormat, ESMConstants.FalseValue);
             expression.Selectors = GenerateSelectorsForPolicyAndModule(policyName, moduleLongName);
 
             return expression;

@@ -327,10 +327,10 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             // A "|" in the ID is replaced by "-". When trimming or this replacement changes the
             // ID, the match uses "%" instead of "=".
             string trimmedPatchID = GetTrimmedPatchID(item.GetPatchID()).Replace('|','-');
-            string operation = "=";
+            string operation = ESMConstants.EqualsOperator;
             if (!trimmedPatchID.Equals(item.GetPatchID()))
             {
-                operation = "%";
+                operation = ESMConstants.ContainOperator;
             }
             ESMOperatorValue operatorValueSubCategory =
                     new ESMOperatorValue(operation, trimmedPatchID);
@@ -345,7 +345,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 // is one "!=" record for each message name after it is transformed.
                 if (MessageExpression == StandardCreator.MessageExpressionOption.STRING)
                 {
-                    ESMOperatorValue operatorValueMessageName = new ESMOperatorValue("!~", "PATCHNOTINS");
+                    ESMOperatorValue operatorValueMessageName = new ESMOperatorValue(ESMConstants.NoMatchOperator, "PATCHNOTINS");
                     ESMMessageRecord esmMessageRecord3 =
                         new ESMMessageRecord(operatorValueMessageName,
                             operatorValueSubCategory,
@@ -363,7 +363,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                     foreach (string message in messageList)
                     {
                         ESMOperatorValue operatorValueMessageName =
-                                new ESMOperatorValue("!=", message);
+                                new ESMOperatorValue(ESMConstants.NotEqualsOperator, message);
 
                         ESMMessageRecord esmMessageRecord =
                             new ESMMessageRecord(operatorValueMessageName,
@@ -377,7 +377,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             {
                 if (MessageExpression == StandardCreator.MessageExpressionOption.STRING)
                 {
-                    ESMOperatorValue operatorValueMessageName = new ESMOperatorValue("!~", "FORBIDDEN_PATCH");
+                    ESMOperatorValue operatorValueMessageName = new ESMOperatorValue(ESMConstants.NoMatchOperator, "FORBIDDEN_PATCH");
                     ESMMessageRecord esmMessageRecord3 =
                         new ESMMessageRecord(operatorValueMessageName,
                             operatorValueSubCategory,
@@ -395,7 +395,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                     foreach (string message in messageList)
                     {
                         ESMOperatorValue operatorValueMessageName =
-                                new ESMOperatorValue("!=", message);
+                                new ESMOperatorValue(ESMConstants.NotEqualsOperator, message);
 
                         ESMMessageRecord esmMessageRecord =
                             new ESMMessageRecord(operatorValueMessageName,

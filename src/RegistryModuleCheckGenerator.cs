@@ -122,7 +122,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             ref CheckInfoElement checkInfoElement,
             ref RegistryTemplateItem item)
         {
-            ESMOperatorValue operatorValueKeyName = new ESMOperatorValue("=", item.GetKeyName());
+            ESMOperatorValue operatorValueKeyName = new ESMOperatorValue(ESMConstants.EqualsOperator, item.GetKeyName());
             ESMOperatorValue operatorValueClientOfInterest = new ESMOperatorValue();
 
             string partialStringID = "REGKEY_NOT_FOUND";
@@ -136,7 +136,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             List<ESMMessageRecord> listESMMessageRecords = new List<ESMMessageRecord>();
             if (MessageExpression == StandardCreator.MessageExpressionOption.STRING)
             {
-                listESMMessageRecords.Add(new ESMMessageRecord(new ESMOperatorValue("!~", partialStringID),
+                listESMMessageRecords.Add(new ESMMessageRecord(new ESMOperatorValue(ESMConstants.NoMatchOperator, partialStringID),
                     operatorValueKeyName,
                     operatorValueClientOfInterest));
             }
@@ -146,7 +146,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 messageNames.Add(messageName);
                 foreach (string message in TransformMessageString(ref securityContentReader, ref messageNames))
                 {
-                    listESMMessageRecords.Add(new ESMMessageRecord(new ESMOperatorValue("!=", message),
+                    listESMMessageRecords.Add(new ESMMessageRecord(new ESMOperatorValue(ESMConstants.NotEqualsOperator, message),
                         operatorValueKeyName,
                         operatorValueClientOfInterest));
                 }
