@@ -141,15 +141,15 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 // The XML declaration and the root element sit at depth 0 and are no entries.
                 if (reader.Depth > 0 && reader.HasAttributes)
                 {
-                    string xmlElement1 = reader.GetAttribute("shortnamestartwith");
-                    string xmlElement2 = reader.GetAttribute("assettarget");
+                    string shortNameStartWith = reader.GetAttribute("shortnamestartwith");
+                    string assetTarget = reader.GetAttribute("assettarget");
 
-                    if (String.IsNullOrEmpty(xmlElement1) || String.IsNullOrEmpty(xmlElement2))
+                    if (String.IsNullOrEmpty(shortNameStartWith) || String.IsNullOrEmpty(assetTarget))
                     {
                         throw new System.Exception("AppModule.xml has some invalid entries.");
                     }
 
-                    _esmAppModulesMap[xmlElement1] = xmlElement2;
+                    _esmAppModulesMap[shortNameStartWith] = assetTarget;
                 }
             }
             reader.Close();
@@ -176,10 +176,10 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 List<Policy> policies = new List<Policy>();
                 if (policyModule.IsAppModule)
                 {
-                    List<Policy> policies2 = _esmstandard.GenerateCCSSectionFromESMAppModule(policyModule);
-                    if (policies2 != null && policies2.Count > 0)
+                    List<Policy> appModuleSections = _esmstandard.GenerateCCSSectionFromESMAppModule(policyModule);
+                    if (appModuleSections != null && appModuleSections.Count > 0)
                     {
-                        policies.AddRange(policies2);
+                        policies.AddRange(appModuleSections);
                     }
                 }
                 else

@@ -457,9 +457,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// </summary>
         public DataCollectionFilterText GetFilterText(String Field)
         {
-            DataCollectionFilterText fitlterText = new DataCollectionFilterText();
-            fitlterText.Field = Field;
-            fitlterText.Operator = _Operator;
+            DataCollectionFilterText filterText = new DataCollectionFilterText();
+            filterText.Field = Field;
+            filterText.Operator = _Operator;
 
             // ** When we have module name as "[ALL ESM Modules]",
             // for some reason it creates issues while running DC Query.
@@ -469,9 +469,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             }
 
             // Quotes inside the value are not escaped.
-            fitlterText.Value =  String.Format(ESMConstants.ValueFormat,_Value);
+            filterText.Value =  String.Format(ESMConstants.ValueFormat,_Value);
 
-            return fitlterText;
+            return filterText;
         }
     }
 

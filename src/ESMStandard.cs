@@ -194,32 +194,32 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             if (AppConfigData.IncludeSingleAsset())
             {
-                Policy policy1 = CreateAndInitializeSection(moduleLongName);
+                Policy singleAssetSection = CreateAndInitializeSection(moduleLongName);
                 // The single asset handler receives the module's asset target, which the converter
                 // later uses to pick a custom target type.
-                ModuleCheckGenerator moduleHandler1 = new ApplicationModuleCheckGenerator(_standardName, esmModule.ShortName, _esmPolicyDirectory, _checkForSuppressedMessages, esmModule.AssetTarget);
-                moduleHandler1.MigrateModule(ref esmModule, ref policy1, ref _securityContentReader, _desiredMessageCategories);
+                ModuleCheckGenerator singleAssetHandler = new ApplicationModuleCheckGenerator(_standardName, esmModule.ShortName, _esmPolicyDirectory, _checkForSuppressedMessages, esmModule.AssetTarget);
+                singleAssetHandler.MigrateModule(ref esmModule, ref singleAssetSection, ref _securityContentReader, _desiredMessageCategories);
 
-                if (policy1 != null && policy1.Policies.Count > 0)
+                if (singleAssetSection != null && singleAssetSection.Policies.Count > 0)
                 {
-                    policies.Add(policy1);
+                    policies.Add(singleAssetSection);
                 }
             }
 
             if (AppConfigData.IncludeESMAgent())
             {
-                Policy policy2 = CreateAndInitializeSection(moduleLongName);
+                Policy esmAgentSection = CreateAndInitializeSection(moduleLongName);
                 // Application module checks through the agent always use STRING message
                 // expressions whatever option was requested, which matches the warning the
                 // converter logs for NUMERIC.
-                ModuleCheckGenerator moduleHandler2 = new ModuleCheckGenerator(_standardName, esmModule.ShortName, _esmPolicyDirectory, _checkForSuppressedMessages, StandardCreator.MessageExpressionOption.STRING, false, true);
-                moduleHandler2.MigrateModule(ref esmModule, ref policy2, ref _securityContentReader, _desiredMessageCategories);
+                ModuleCheckGenerator esmAgentHandler = new ModuleCheckGenerator(_standardName, esmModule.ShortName, _esmPolicyDirectory, _checkForSuppressedMessages, StandardCreator.MessageExpressionOption.STRING, false, true);
+                esmAgentHandler.MigrateModule(ref esmModule, ref esmAgentSection, ref _securityContentReader, _desiredMessageCategories);
 
                 // Sections that end up with no child policies are dropped so no empty section
                 // reaches the standard.
-                if (policy2 != null && policy2.Policies.Count > 0)
+                if (esmAgentSection != null && esmAgentSection.Policies.Count > 0)
                 {
-                    policies.Add(policy2);
+                    policies.Add(esmAgentSection);
                 }
             }
 

@@ -121,7 +121,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             return chk;
         }
-        public Algorithm CreateAndInitalizeAlgorithm(string algorithmName)
+        public Algorithm CreateAndInitializeAlgorithm(string algorithmName)
         {
             Algorithm algorithm = new Algorithm();
             algorithm.Name = algorithmName;
@@ -363,7 +363,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         }
         public virtual Algorithm GenerateAlgorithmForCCSCheck(string algorithmName, List<ESMMessageRecord> esmMessageRecords, string moduleLongName)
         {
-            Algorithm algorithm = this.CreateAndInitalizeAlgorithm(algorithmName);
+            Algorithm algorithm = this.CreateAndInitializeAlgorithm(algorithmName);
             Expression exprNoError = this.GenerateNoErrorExpression(_policyName, moduleLongName);
             Expression exprModuleRan = this.GenerateModuleRanExpression(_policyName, moduleLongName);
 
@@ -472,8 +472,8 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             // section is never empty when this option is on.
             if (_checkForSuppressedMessages)
             {
-                Check chekForSuppressedMessage = GenerateCCSCheckForSuppressedMessages(this.CCSTargetType, this.ESMTargetType, this._moduleLongName);
-                sectionForESMOSPlatform.Checks.Add(chekForSuppressedMessage);
+                Check checkForSuppressedMessage = GenerateCCSCheckForSuppressedMessages(this.CCSTargetType, this.ESMTargetType, this._moduleLongName);
+                sectionForESMOSPlatform.Checks.Add(checkForSuppressedMessage);
             }
 
             return sectionForESMOSPlatform;
@@ -535,7 +535,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             {
                 foreach (ESMPolicyCheck check in esmSelectedCheckList)
                 {
-                    Check esmCheckForNon_Template_Based_Module = null;
+                    Check nonTemplateBasedCheck = null;
 
                     // Always true here, since the selection loop above admits only enabled checks.
                     if (check.IsEnabled())
@@ -545,11 +545,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                         CIARatings ciaRatings;
                         securityContentReader.GetCheckTitleAndDescription(this.Name, _currentESMPlatform.Name, check.CommandLetter, out title, out description, out ciaRatings);
 
-                        esmCheckForNon_Template_Based_Module = CreateCCSCheckFromSecurityContent(check.CommandLetter, ref securityContentReader, ciaRatings, title, description);
+                        nonTemplateBasedCheck = CreateCCSCheckFromSecurityContent(check.CommandLetter, ref securityContentReader, ciaRatings, title, description);
 
-                        if (esmCheckForNon_Template_Based_Module != null)
+                        if (nonTemplateBasedCheck != null)
                         {
-                            esmPolicyNonTemplate.Checks.Add(esmCheckForNon_Template_Based_Module);
+                            esmPolicyNonTemplate.Checks.Add(nonTemplateBasedCheck);
                         }
                     }
                 }
@@ -715,7 +715,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         public Check GenerateCCSCheckForSuppressedMessages(TargetType ccsTargetType, TargetType esmTargetType, string moduleLongName)
         {
             Check check = this.CreateAndInitializeCheck(ESMConstants.Suppression_CheckName, Alvovio.CSM.ESM.ESMPolicyToCCSStandardConverter.LocalizableResources.STR_IS_MESSAGE_SUPPRESSED);
-            check.Algorithm = this.GenerateAlgorithmForSupressedMessage(ccsTargetType, moduleLongName);
+            check.Algorithm = this.GenerateAlgorithmForSuppressedMessage(ccsTargetType, moduleLongName);
             check.SourceTypes = new TargetTypesCollection();
             // Target types are added only when they are non-null, as in AddTargetTypeToCCSCheck.
             if (this._includeSingleAsset && ccsTargetType != null)
@@ -730,9 +730,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             return check;
         }
 
-        public Algorithm GenerateAlgorithmForSupressedMessage(TargetType targetType, string moduleLongName)
+        public Algorithm GenerateAlgorithmForSuppressedMessage(TargetType targetType, string moduleLongName)
         {
-            Algorithm algorithm = this.CreateAndInitalizeAlgorithm(ESMConstants.Suppression_CheckName);
+            Algorithm algorithm = this.CreateAndInitializeAlgorithm(ESMConstants.Suppression_CheckName);
             Expression expressionIsSuppressed = this.GenerateExpressionForIsSuppressed(moduleLongName, _policyName);
             Expression exprNoError = this.GenerateNoErrorExpression(_policyName, moduleLongName);
 

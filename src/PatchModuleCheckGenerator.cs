@@ -346,11 +346,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 if (MessageExpression == StandardCreator.MessageExpressionOption.STRING)
                 {
                     ESMOperatorValue operatorValueMessageName = new ESMOperatorValue(ESMConstants.NoMatchOperator, "PATCHNOTINS");
-                    ESMMessageRecord esmMessageRecord3 =
+                    ESMMessageRecord esmMessageRecord =
                         new ESMMessageRecord(operatorValueMessageName,
                             operatorValueSubCategory,
                             operatorValueClientOfInterest);
-                    listESMMessageRecords.Add(esmMessageRecord3);
+                    listESMMessageRecords.Add(esmMessageRecord);
                 }
                 else
                 {
@@ -378,11 +378,11 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 if (MessageExpression == StandardCreator.MessageExpressionOption.STRING)
                 {
                     ESMOperatorValue operatorValueMessageName = new ESMOperatorValue(ESMConstants.NoMatchOperator, "FORBIDDEN_PATCH");
-                    ESMMessageRecord esmMessageRecord3 =
+                    ESMMessageRecord esmMessageRecord =
                         new ESMMessageRecord(operatorValueMessageName,
                             operatorValueSubCategory,
                             operatorValueClientOfInterest);
-                    listESMMessageRecords.Add(esmMessageRecord3);
+                    listESMMessageRecords.Add(esmMessageRecord);
                 }
                 else
                 {

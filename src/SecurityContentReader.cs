@@ -39,7 +39,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// <summary>
         /// The title placeholder takes an XPath string expression, quotes included.
         /// </summary>
-        private const string XPathQueryRetrieveNemericID =
+        private const string XPathQueryRetrieveNumericID =
             @"/security-content/check-message-mappings/module[./@shortname='{0}' and ./@plat='{1}']/check/msg[./@title={2}]";
 
         private XmlDocument _xmlSecurityContent;
@@ -151,7 +151,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             Title = msgNodeGeneratedByCheck.CreateNavigator().GetAttribute("title", string.Empty);
             // The title is joined from quoted pieces, so an apostrophe in it stays part of the text.
             string titleExpression = "concat('', '" + Title.Replace("'", "', \"'\", '") + "')";
-            XmlNodeList msgNodesGeneratedByCheck = _xmlSecurityContent.SelectNodes(string.Format(XPathQueryRetrieveNemericID, moduleShortName, esmOSPlatform, titleExpression));
+            XmlNodeList msgNodesGeneratedByCheck = _xmlSecurityContent.SelectNodes(string.Format(XPathQueryRetrieveNumericID, moduleShortName, esmOSPlatform, titleExpression));
 
             foreach (XmlNode msgNodeGeneratedByCheckID in msgNodesGeneratedByCheck)
             {
@@ -178,34 +178,34 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// </summary>
         public void GetCheckTitleAndDescription(string moduleShortName, string esmOSPlatform, string commandLetter, out string checkTitle, out string checkDescription, out CIARatings ciaRatings)
         {
-            XmlNodeList messageNodes = _xmlSecurityContent.SelectNodes(string.Format(XPathQueryToRetrieveCheck, moduleShortName, esmOSPlatform, commandLetter));
+            XmlNodeList checkNodes = _xmlSecurityContent.SelectNodes(string.Format(XPathQueryToRetrieveCheck, moduleShortName, esmOSPlatform, commandLetter));
 
             checkTitle = string.Empty;
             checkDescription = string.Empty;
             ciaRatings = new CIARatings();
 
-            foreach (XmlNode messageNode in messageNodes)
+            foreach (XmlNode checkNode in checkNodes)
             {
-                ciaRatings.SetConfidentiality(messageNode.CreateNavigator().GetAttribute("C", string.Empty));
-                ciaRatings.SetIntegrity(messageNode.CreateNavigator().GetAttribute("I", string.Empty));
-                ciaRatings.SetAvailability(messageNode.CreateNavigator().GetAttribute("A", string.Empty));
-                ciaRatings.SetAuthentication(messageNode.CreateNavigator().GetAttribute("H", string.Empty));
-                ciaRatings.SetAccessVector(messageNode.CreateNavigator().GetAttribute("V", string.Empty));
-                ciaRatings.SetAccessComplexity(messageNode.CreateNavigator().GetAttribute("X", string.Empty));
+                ciaRatings.SetConfidentiality(checkNode.CreateNavigator().GetAttribute("C", string.Empty));
+                ciaRatings.SetIntegrity(checkNode.CreateNavigator().GetAttribute("I", string.Empty));
+                ciaRatings.SetAvailability(checkNode.CreateNavigator().GetAttribute("A", string.Empty));
+                ciaRatings.SetAuthentication(checkNode.CreateNavigator().GetAttribute("H", string.Empty));
+                ciaRatings.SetAccessVector(checkNode.CreateNavigator().GetAttribute("V", string.Empty));
+                ciaRatings.SetAccessComplexity(checkNode.CreateNavigator().GetAttribute("X", string.Empty));
 
-                string titlecode = messageNode.CreateNavigator().GetAttribute("title_code", string.Empty);
-                checkTitle = Alvovio.CSM.Resources.ESMSUResources.GetString(titlecode);
+                string titleCode = checkNode.CreateNavigator().GetAttribute("title_code", string.Empty);
+                checkTitle = Alvovio.CSM.Resources.ESMSUResources.GetString(titleCode);
 
                 // Falls back to the English title attribute when the localized resource is empty
                 // or missing.
                 if (string.IsNullOrEmpty(checkTitle))
                 {
-                    checkTitle = messageNode.CreateNavigator().GetAttribute("title", string.Empty);
+                    checkTitle = checkNode.CreateNavigator().GetAttribute("title", string.Empty);
                     Logger.DisplayAndLogMessage(LogMessageLevels.Warning,"Unable to retrieve localized check title. Using default English check title from Security Content Xml as '{0}'.",checkTitle);
                 }
                 
-                string decriptioncode= messageNode.CreateNavigator().GetAttribute("description_code", string.Empty);
-                checkDescription = Alvovio.CSM.Resources.ESMSUResources.GetString(decriptioncode);
+                string descriptionCode= checkNode.CreateNavigator().GetAttribute("description_code", string.Empty);
+                checkDescription = Alvovio.CSM.Resources.ESMSUResources.GetString(descriptionCode);
 
                 if (string.IsNullOrEmpty(checkDescription))
                 {

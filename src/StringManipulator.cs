@@ -13,7 +13,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             return inExpressionHasWildcard;
         }
 
-        public static string TransformWilcardExpression(string expression)
+        public static string TransformWildcardExpression(string expression)
         {
             string localExpression = expression;
             if (ContainsWildcard(expression))

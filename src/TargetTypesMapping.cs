@@ -34,10 +34,10 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 // declaration and the root element sit at depth 0.
                 if (reader.Depth > 0 && reader.HasAttributes)
                 {
-                    string ePO130Platform = reader.GetAttribute("Target");
+                    string target = reader.GetAttribute("Target");
                     string targetTypeUID = reader.GetAttribute("TargetTypeUID");
 
-                    if (string.IsNullOrEmpty(ePO130Platform))
+                    if (string.IsNullOrEmpty(target))
                     {
                         throw new Exception("CCSTargetTypesMapping.xml has some invalid entries.");
                     }
@@ -49,9 +49,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                         TargetType targetType = new TargetType();
                         // Throws FormatException if the UID is not a valid GUID.
                         targetType.UID = new Guid(targetTypeUID);
-                        targetType.Name = ePO130Platform;
+                        targetType.Name = target;
 
-                        _platformToCCSTargetTypeMap[ePO130Platform] = targetType;
+                        _platformToCCSTargetTypeMap[target] = targetType;
                     }
                 }
             }

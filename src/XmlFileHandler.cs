@@ -252,7 +252,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// exist under the policy's template folder; unlisted templates are dropped without any log
         /// entry.
         /// </summary>
-        public List<string> GetTemplateListToBeProcessed(string _moduleName, string currentOsPlatformName,string esmPolicyDirectory)
+        public List<string> GetTemplateListToBeProcessed(string moduleName, string currentOsPlatformName,string esmPolicyDirectory)
         {
             List<string> selectedTemplatesList = new List<string>();
 
@@ -265,7 +265,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
                     //If we have support for template file in the ModuleConfigData.xml for the platform then
                     //check the user provided template is supported/exist.
-                    ESMTemplateElement esmTemplateElement = AppConfigData.GetESMTemplateElement(_moduleName, currentOsPlatformName, templateFile.TemplateFileName);
+                    ESMTemplateElement esmTemplateElement = AppConfigData.GetESMTemplateElement(moduleName, currentOsPlatformName, templateFile.TemplateFileName);
 
                     if (esmTemplateElement != null)
                     {
