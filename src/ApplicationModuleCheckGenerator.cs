@@ -154,8 +154,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             {
                 foreach (ESMPolicyCheckEx policyCheck in esmPolicyChecks)
                 {
-                    Check esmCheck = null;
-                    esmCheck = CreateAndInitializeCheck(policyCheck.CheckTitle, policyCheck.CheckDescription);
+                    Check esmCheck = CreateAndInitializeCheck(policyCheck.CheckTitle, policyCheck.CheckDescription);
                     if (esmCheck != null)
                     {
                         esmCheck.Confidentiality = policyCheck.CiaRatings.GetConfidentiality();

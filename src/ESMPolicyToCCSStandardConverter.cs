@@ -76,10 +76,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             LoadAppModulesMapFromXml();
             // The keys are copied into an array so the loop below works on a fixed list of
             // prefixes.
-            System.Collections.Generic.Dictionary<String, String>.KeyCollection keyCollection = _esmAppModulesMap.Keys;
-            int iSize = keyCollection.Count;
+            Dictionary<String, String>.KeyCollection keyCollection = _esmAppModulesMap.Keys;
             // create an array
-            string[] sarrayKeys = new string[iSize];
+            string[] sarrayKeys = new string[keyCollection.Count];
             // copies the sarrayKeys elements starting at the specified array index.
             keyCollection.CopyTo(sarrayKeys, 0);
 
@@ -115,7 +114,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             }
         }
 
-        private void InitializeStandard(string securityContentFilePath, System.Collections.Generic.List<int> desiredMessageCategories, bool checkForSuppressedMessages, StandardCreator.MessageExpressionOption messageExpression)
+        private void InitializeStandard(string securityContentFilePath, List<int> desiredMessageCategories, bool checkForSuppressedMessages, StandardCreator.MessageExpressionOption messageExpression)
         {
             _esmstandard = new ESMStandard();
 
@@ -157,7 +156,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
         #region Public Interfaces
         // Convert to CCS Standard
-        public void ConvertESMPolicyToCCSStandard(string esmPolicyFilePath, String securityContentFilePath, System.Collections.Generic.List<int> desiredMessageCategories, bool checkForSuppressedMessages, StandardCreator.MessageExpressionOption messageExpression)
+        public void ConvertESMPolicyToCCSStandard(string esmPolicyFilePath, String securityContentFilePath, List<int> desiredMessageCategories, bool checkForSuppressedMessages, StandardCreator.MessageExpressionOption messageExpression)
         {
             // Policy loading must come first because InitializeStandard reads the policy name,
             // version and directory.

@@ -415,12 +415,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             DataCollectionQuery dcQuery = new DataCollectionQuery();
             dcQuery.Name = MOSEntityName;
 
-            Alvovio.CCS.Business.Standards.Schema.Filter filter = new Alvovio.CCS.Business.Standards.Schema.Filter();
+            Filter filter = new Filter();
 
-            Alvovio.CCS.Business.Standards.Schema.Operator filterOperator = new Alvovio.CCS.Business.Standards.Schema.Operator();
-            filterOperator = Operator.And;
-
-            filter.FilterOperator = filterOperator;
+            filter.FilterOperator = Operator.And;
 
             CreateFilter policyFilter = new CreateFilter(ESMConstants.EqualsOperator, policyName);
             CreateFilter moduleFilter = new CreateFilter(ESMConstants.EqualsOperator, moduleName);

@@ -23,7 +23,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// Module message categories to keep; passed unchanged to every module handler this
         /// standard creates.
         /// </summary>
-        System.Collections.Generic.List<int> _desiredMessageCategories;
+        List<int> _desiredMessageCategories;
         bool _checkForSuppressedMessages;
 
         SecurityContentReader _securityContentReader;
@@ -59,9 +59,9 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// Must run before either Generate method, since both use the security content reader and
         /// settings stored here.
         /// </summary>
-        public void Initialize(string standardName, string securityContentFilePath, string esmPolicyDirectory, System.Collections.Generic.List<int> desiredMessageCategories, bool checkForSuppressedMessages, StandardCreator.MessageExpressionOption messageExpression, string policyVersion)
+        public void Initialize(string standardName, string securityContentFilePath, string esmPolicyDirectory, List<int> desiredMessageCategories, bool checkForSuppressedMessages, StandardCreator.MessageExpressionOption messageExpression, string policyVersion)
         {
-            _esmstandard = new Standard(Alvovio.CCS.Business.Standards.Interface.EvalObjectConnectionMode.Inline);
+            _esmstandard = new Standard(EvalObjectConnectionMode.Inline);
 
             _esmstandard.UID = Guid.NewGuid().ToString();
             // The UTC timestamp suffix gives each run a distinct standard name, e.g.
@@ -93,7 +93,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// </summary>
         public static Policy CreateAndInitializeSection(string sectionName)
         {
-            Policy policy = new Policy(Alvovio.CCS.Business.Standards.Interface.EvalObjectConnectionMode.Inline);
+            Policy policy = new Policy(EvalObjectConnectionMode.Inline);
 
             policy.UID = Guid.NewGuid().ToString();
             policy.Name = sectionName;
@@ -108,7 +108,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// Each flag raises one part of a new VersionInfo, so the result depends only on the flags
         /// and not on any earlier version.
         /// </summary>
-        public static Alvovio.CCS.Business.Standards.Shared.VersionInfo GenerateVersion(bool IncreaseMajorVer, bool IncreaseMinorVer, bool IncreaseFixVer)
+        public static VersionInfo GenerateVersion(bool IncreaseMajorVer, bool IncreaseMinorVer, bool IncreaseFixVer)
         {
             VersionInfo versioninfo = new VersionInfo();
             if (IncreaseMajorVer)
@@ -129,7 +129,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             return versioninfo;
         }
 
-        public static Alvovio.CCS.Business.Standards.Schema.Content GenerateContent(string overview, string description, string referenceName, string referenceUrl)
+        public static Content GenerateContent(string overview, string description, string referenceName, string referenceUrl)
         {
             Content content = new Content();
 
@@ -180,7 +180,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         /// null for an unknown module, or an empty list when neither switch is on or neither
         /// produced checks.
         /// </summary>
-        public System.Collections.Generic.List<Alvovio.CCS.Business.Standards.Schema.Policy> GenerateCCSSectionFromESMAppModule(ESMPolicyModule esmModule)
+        public List<Policy> GenerateCCSSectionFromESMAppModule(ESMPolicyModule esmModule)
         {
             string moduleLongName = _securityContentReader.GetModuleLongName(esmModule.ShortName);
             if (String.IsNullOrEmpty(moduleLongName))

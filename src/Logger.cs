@@ -18,7 +18,6 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 
             FileLogger fileLogger = new FileLogger("ESMPolicyToCCSStandard." + identifier);
             fileLogger.LogDirectory = Directory.GetCurrentDirectory();
-            fileLogger.LogDirectory = Directory.GetCurrentDirectory();
 
             LogSingleton.Instance.AddLogWriter("ESM Policy Converter", fileLogger);
             _isInitialized = true;

@@ -428,8 +428,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 // warning.
                 if (!AppConfigData.IsOSMigratable(esmOSPlatform.Name))
                 {
-                    Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "The OS '{0}' is not migratable as specified in the app config file. Skipping migration of checks for module {1}...",
-                                             new object[] { esmOSPlatform.Name, esmModule.ShortName });
+                    Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "The OS '{0}' is not migratable as specified in the app config file. Skipping migration of checks for module {1}...", esmOSPlatform.Name, esmModule.ShortName);
                     continue;
                 }
                 
@@ -440,8 +439,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                 }
                 else
                 {
-                    Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "CCS section for ESM module '{0}' does not contain any checks for '{1}' platform. Hence not migrating the module.",
-                                             new object[] { _moduleLongName, esmOSPlatform.Name });
+                    Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "CCS section for ESM module '{0}' does not contain any checks for '{1}' platform. Hence not migrating the module.", _moduleLongName, esmOSPlatform.Name);
                 }
             }
             
@@ -463,7 +461,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             // excluded from the non-template pass.
             RegisterHandledChecks();
 
-            Logger.DisplayAndLogMessage(LogMessageLevels.Comment, "Generating CCS section for ESM OS Version '{0}'.", new object[] {_currentESMPlatform.Name});
+            Logger.DisplayAndLogMessage(LogMessageLevels.Comment, "Generating CCS section for ESM OS Version '{0}'.", _currentESMPlatform.Name);
             // The section is named after the CCS target type, which FillTargetType has set.
             Policy sectionForESMOSPlatform = ESMStandard.CreateAndInitializeSection(_currentCCSTargetType.Name);
             AddESMPolicyChecksToCCSSection(ref sectionForESMOSPlatform, currentESMPlatform.ESMPolicyChecks, ref securityContentReader);
@@ -483,19 +481,19 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             CCSTargetType = TargetTypesMapping.GetCCSTargetTypeForPlatforms(_currentESMPlatform.Name);
             if (CCSTargetType == null)
             {
-                Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", new object[] { _currentESMPlatform.Name });
+                Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", _currentESMPlatform.Name);
             }
 
             ESMTargetType = TargetTypesMapping.GetESMTargetTypeForPlatforms(_currentESMPlatform.Name);
             if (ESMTargetType == null)
             {
-                Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", new object[] { _currentESMPlatform.Name });
+                Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", _currentESMPlatform.Name);
             }
             // A platform counts as migratable when its CCS target type maps, since its section is
             // named after it; a missing ESM target type is left out of the source types.
             return CCSTargetType != null;
         }
-        public int AddESMPolicyChecksToCCSSection(ref Policy esmSection, List<Alvovio.CSM.ESM.ESMPolicyToCCSStandard.ESMPolicyCheck> esmPolicyChecks, ref SecurityContentReader securityContentReader)
+        public int AddESMPolicyChecksToCCSSection(ref Policy esmSection, List<ESMPolicyCheck> esmPolicyChecks, ref SecurityContentReader securityContentReader)
         {
             if (!AppConfigData.IsTemplateBasedMigrationEnabled())
             {
@@ -573,7 +571,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
             // rather than one whose predicate would hold no Result terms.
             if (esmMessageRecords == null || esmMessageRecords.Count <= 0)
             {
-                Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM check '{0}' does not generate any security messages. This check will not be migrated.", new object[] { checkTitle });
+                Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM check '{0}' does not generate any security messages. This check will not be migrated.", checkTitle);
                 return null;
             }
 
@@ -588,7 +586,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
 				ccsCheck.AccessComplexity = ciaRatings.GetAccessComplexity();
 				ccsCheck.AccessVector = ciaRatings.GetAccessVector();
 
-				Logger.DisplayAndLogMessage(LogMessageLevels.Comment, "Generating CCS check for ESM check '{0}'.", new object[] { checkTitle });
+				Logger.DisplayAndLogMessage(LogMessageLevels.Comment, "Generating CCS check for ESM check '{0}'.", checkTitle);
 
 
 				ccsCheck.SourceTypes = new TargetTypesCollection();
@@ -661,7 +659,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                         TargetType templateTargetType = TargetTypesMapping.GetCCSTargetTypeForPlatforms(templateElement.SpecificOS);
                         if (templateTargetType == null)
                         {
-                            Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", new object[] { templateElement.SpecificOS });
+                            Logger.DisplayAndLogMessage(LogMessageLevels.Warning, "ESM OS Version '{0}' is not supported. Skipping migration of checks enabled for it.", templateElement.SpecificOS);
 							string feedbackNote = string.Format("Migration of checks based on template with extension '{0}' were skipped because 'CCSTargetTypesMapping.xml' does not contain CCS targetype for OS version '{1}'", templateElement.TemplateExtension, templateElement.SpecificOS);
 							MainProgram.CriticalMessages.Add(feedbackNote);
                             // A template whose OS has no CCS target type is skipped and recorded
@@ -672,7 +670,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
                         // checks created while processing that template take that target type.
                         this.CCSTargetType = templateTargetType;
 
-                        Template template = new Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Template();
+                        Template template = new Template();
                         // Templates are read from the "template" subfolder of the policy
                         // directory.
                         template.Read(this.ESMPolicyDirectory + @"\template\" + templateFile);

@@ -9,8 +9,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         public static bool ContainsWildcard(string expression)
         {
             // Only '*' and '?' count as wildcards.
-            bool inExpressionHasWildcard = expression.Contains('*') || expression.Contains('?');
-            return inExpressionHasWildcard;
+            return expression.Contains('*') || expression.Contains('?');
         }
 
         public static string TransformWildcardExpression(string expression)
