@@ -826,8 +826,8 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         }
 
         /// <summary>
-        /// Drops text from the first ':' onward. For "f-" IDs the slice starts at the dash itself.
-        /// Example: "f-1234:2" gives "-1234", and "KB99" stays "KB99".
+        /// Drops text from the first ':' onward. For "f-" IDs the slice starts after the dash.
+        /// Example: "f-1234:2" gives "1234", and "KB99" stays "KB99".
         /// </summary>
         public String GetTrimmedPatchID()
         {
