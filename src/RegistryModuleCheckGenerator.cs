@@ -29,14 +29,12 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard
         }
 
         /// <summary>
-        /// The checks of the current platform whose name list holds templates are handled here.
+        /// The base clears the list left from the previous platform; then the checks of the
+        /// current platform whose name list holds templates are handled here.
         /// </summary>
         protected override void RegisterHandledChecks()
         {
-            if (_listHandledChecks.Count > 0)
-            {
-                _listHandledChecks.Clear();
-            }
+            base.RegisterHandledChecks();
 
             foreach (ESMPolicyCheck check in _currentESMPlatform.ESMPolicyChecks)
             {
