@@ -94,8 +94,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
                 XmlDocument standard = run.Convert("-m", "NUMERIC");
 
                 Assert.Contains("The ESM policy contains at least one application module, message expression type 'STRING' will be used to migrate application module checks", run.Output);
-                string critical = run.Output.Substring(run.Output.IndexOf("Critical messages encountered during migration:"));
-                Assert.Contains("message expression type 'STRING' has been used to migrate application module checks", critical);
+                Assert.Contains("message expression type 'STRING' has been used to migrate application module checks", run.CriticalMessages);
                 Assert.All(standard.SelectNodes(DB2Sections + "//check[@name='DB2 password policy']").Cast<XmlNode>(), c => Assert.StartsWith("ESM.Message.StringID != ", ConverterRun.Results(c)[0]));
                 Assert.StartsWith("ESM.Message.ID != ", ConverterRun.Results(standard.SelectSingleNode(ConverterRun.Section("Account Integrity", "linux", "Non-Template Based Checks") + "/check"))[0]);
             }
@@ -111,8 +110,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
                 XmlDocument standard = run.Convert("-m", "STRING");
 
                 Assert.Contains("ESM application module 'DB2 Account Integrity' is not supported. Skipping migration of checks enabled for it.", run.Output);
-                string critical = run.Output.Substring(run.Output.IndexOf("Critical messages encountered during migration:"));
-                Assert.Contains("ESM application module 'DB2 Account Integrity' is not supported. Skipped migration of checks enabled for it.", critical);
+                Assert.Contains("ESM application module 'DB2 Account Integrity' is not supported. Skipped migration of checks enabled for it.", run.CriticalMessages);
                 Assert.Null(standard.SelectSingleNode(SingleAssetCheck));
                 Assert.Equal(new[] { "linux", "win2k8" }, standard.SelectNodes(DB2Sections + "/section/@name").Cast<XmlNode>().Select(n => n.Value));
             }

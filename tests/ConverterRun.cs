@@ -39,6 +39,14 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
 
         public string Output { get; private set; }
 
+        /// <summary>
+        /// The part of the output from the heading of the critical messages on.
+        /// </summary>
+        public string CriticalMessages
+        {
+            get { return Output.Substring(Output.IndexOf("Critical messages encountered during migration:")); }
+        }
+
         public void SetSetting(string key, string value)
         {
             string config = Path.Combine(Folder, ConfigFile);

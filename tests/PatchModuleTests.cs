@@ -84,8 +84,7 @@ namespace Alvovio.CSM.ESM.ESMPolicyToCCSStandard.Tests
 
                 Assert.Null(standard.SelectSingleNode(ConverterRun.Section("OS Patches", "win2k12")));
                 Assert.NotEmpty(standard.SelectNodes(Win2k8PatchChecks).Cast<XmlNode>());
-                string critical = run.Output.Substring(run.Output.IndexOf("Critical messages encountered during migration:"));
-                Assert.Contains("Migration of checks based on template with extension 'p2k12' were skipped because 'CCSTargetTypesMapping.xml' does not contain CCS targetype for OS version 'Windows Server 2012'", critical);
+                Assert.Contains("Migration of checks based on template with extension 'p2k12' were skipped because 'CCSTargetTypesMapping.xml' does not contain CCS targetype for OS version 'Windows Server 2012'", run.CriticalMessages);
             }
         }
 
